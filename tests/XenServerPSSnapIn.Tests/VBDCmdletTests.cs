@@ -19,7 +19,8 @@ namespace Obrotro.XenServer.Commands.Tests
         {
             Assert.Empty(Run(Connect + "Set-XenServer:VBD.OtherConfig -VBD " + DiskUuid + " -OtherConfig @{owner='ops'; slot=2}"));
 
-            Assert.Equal("{\"owner\":\"ops\",\"slot\":\"2\"}", Disk0["other_config"].ToJsonString());
+            Assert.Equal("ops", (string)Disk0["other_config"]["owner"]);
+            Assert.Equal("2", (string)Disk0["other_config"]["slot"]);
         }
 
         [Fact]
