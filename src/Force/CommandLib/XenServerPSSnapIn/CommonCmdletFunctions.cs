@@ -7,19 +7,20 @@ using XenAPI;
 namespace Obrotro.XenServer.Commands {
     public static class CommonCmdletFunctions {
 
-        private const string SessionsVariable = "global:XenServerSessions";
+        internal const string SessionsVariable = "global:XenServerSessions";
+        internal const string ServerUrlFormat = "https://{0}:{1}";
         private const string UuidPattern = "[0-9a-fA-F]{8}-[0-9a-fA-F]{4}-[0-9a-fA-F]{4}-[0-9a-fA-F]{4}-[0-9a-fA-F]{12}";
 
         public static Session GetXenSession(PSCmdlet cmdlet, out XenServerSessions sessions, ref string url, string server, int port)
         {
             sessions = cmdlet.GetVariableValue(SessionsVariable) as XenServerSessions;
-            if (sessions == null || sessions.DefaultUrl == null)
+            if (sessions == null)
             {
                 cmdlet.ThrowTerminatingError(new ErrorRecord(new InvalidOperationException("No session is open: run Connect-XenServer first"), "", ErrorCategory.InvalidOperation, null));
             }
             if (url == null)
             {
-                url = server != null ? String.Format("https://{0}:{1}", server, port) : sessions.DefaultUrl;
+                url = server != null ? String.Format(ServerUrlFormat, server, port) : sessions.DefaultUrl;
             }
             Session session;
             if (!sessions.TryGetValue(url, out session))

@@ -49,12 +49,12 @@ namespace Obrotro.XenServer.Commands {
         protected override void ProcessRecord()
         {
             if (url == null)
-                url = String.Format("https://{0}:{1}", server, port);
+                url = String.Format(CommonCmdletFunctions.ServerUrlFormat, server, port);
 
             Session session = new Session(url);
             session.login_with_password(UserName, Password);
 
-            XenServerSessions sessions = GetVariableValue("global:XenServerSessions") as XenServerSessions ?? new XenServerSessions();
+            XenServerSessions sessions = GetVariableValue(CommonCmdletFunctions.SessionsVariable) as XenServerSessions ?? new XenServerSessions();
             sessions[url] = session;
             sessions.DefaultUrl = url;
             CommonCmdletFunctions.SetXenServerSessions(this, sessions);
