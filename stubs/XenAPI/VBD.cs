@@ -49,9 +49,11 @@ namespace XenAPI
             SetField(_vbd, "unpluggable", _unpluggable);
         }
 
+        private static string DatabasePath => Environment.GetEnvironmentVariable("XENAPI_STANDIN_DB");
+
         private static JsonObject ReadDatabase()
         {
-            return JsonNode.Parse(File.ReadAllText(Environment.GetEnvironmentVariable("XENAPI_STANDIN_DB"))).AsObject();
+            return JsonNode.Parse(File.ReadAllText(DatabasePath)).AsObject();
         }
 
         private static void SetField(string _vbd, string field, JsonNode value)
@@ -60,8 +62,7 @@ namespace XenAPI
             if (!(database[_vbd] is JsonObject record))
                 throw new Exception(String.Format("The host has no VBD {0}", _vbd));
             record[field] = value;
-            File.WriteAllText(Environment.GetEnvironmentVariable("XENAPI_STANDIN_DB"),
-                database.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+            File.WriteAllText(DatabasePath, database.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
         }
     }
 }
