@@ -100,13 +100,13 @@ namespace Obrotro.XenServer.Commands {
                 __vBD = XenAPI.VBD.get_by_uuid(session, (string)VBD);
                 if (!CommonCmdletFunctions.IsOpaqueRef(__vBD.opaque_ref))
                 {
-                    ThrowTerminatingError(new ErrorRecord(new System.ArgumentException(String.Format("XenAPI.VBD with uuid {0} does not exist", (string)VBD)), "", ErrorCategory.InvalidArgument, VBD));
+                    ThrowTerminatingError(new ErrorRecord(new System.ArgumentException(String.Format("XenAPI.VBD with uuid {0} does not exist", VBD)), "", ErrorCategory.InvalidArgument, VBD));
                 }
                 opaque_ref = __vBD.opaque_ref;
             }
             else if (VBD is string)
             {
-                ThrowTerminatingError(new ErrorRecord(new System.ArgumentException(String.Format("XenAPI.VBD does not support get_by_name_label and VBD is neither a uuid or an opaque ref")), "", ErrorCategory.InvalidArgument, VBD));
+                ThrowTerminatingError(new ErrorRecord(new System.ArgumentException("XenAPI.VBD does not support get_by_name_label and VBD is neither a uuid or an opaque ref"), "", ErrorCategory.InvalidArgument, VBD));
             }
             else if (VBD == null)
             {
@@ -237,13 +237,13 @@ namespace Obrotro.XenServer.Commands {
                 __vBD = XenAPI.VBD.get_by_uuid(session, (string)VBD);
                 if (!CommonCmdletFunctions.IsOpaqueRef(__vBD.opaque_ref))
                 {
-                    ThrowTerminatingError(new ErrorRecord(new System.ArgumentException(String.Format("XenAPI.VBD with uuid {0} does not exist", (string)VBD)), "", ErrorCategory.InvalidArgument, VBD));
+                    ThrowTerminatingError(new ErrorRecord(new System.ArgumentException(String.Format("XenAPI.VBD with uuid {0} does not exist", VBD)), "", ErrorCategory.InvalidArgument, VBD));
                 }
                 opaque_ref = __vBD.opaque_ref;
             }
             else if (VBD is string)
             {
-                ThrowTerminatingError(new ErrorRecord(new System.ArgumentException(String.Format("XenAPI.VBD does not support get_by_name_label and VBD is neither a uuid or an opaque ref")), "", ErrorCategory.InvalidArgument, VBD));
+                ThrowTerminatingError(new ErrorRecord(new System.ArgumentException("XenAPI.VBD does not support get_by_name_label and VBD is neither a uuid or an opaque ref"), "", ErrorCategory.InvalidArgument, VBD));
             }
             else if (VBD == null)
             {
@@ -374,13 +374,13 @@ namespace Obrotro.XenServer.Commands {
                 __vBD = XenAPI.VBD.get_by_uuid(session, (string)VBD);
                 if (!CommonCmdletFunctions.IsOpaqueRef(__vBD.opaque_ref))
                 {
-                    ThrowTerminatingError(new ErrorRecord(new System.ArgumentException(String.Format("XenAPI.VBD with uuid {0} does not exist", (string)VBD)), "", ErrorCategory.InvalidArgument, VBD));
+                    ThrowTerminatingError(new ErrorRecord(new System.ArgumentException(String.Format("XenAPI.VBD with uuid {0} does not exist", VBD)), "", ErrorCategory.InvalidArgument, VBD));
                 }
                 opaque_ref = __vBD.opaque_ref;
             }
             else if (VBD is string)
             {
-                ThrowTerminatingError(new ErrorRecord(new System.ArgumentException(String.Format("XenAPI.VBD does not support get_by_name_label and VBD is neither a uuid or an opaque ref")), "", ErrorCategory.InvalidArgument, VBD));
+                ThrowTerminatingError(new ErrorRecord(new System.ArgumentException("XenAPI.VBD does not support get_by_name_label and VBD is neither a uuid or an opaque ref"), "", ErrorCategory.InvalidArgument, VBD));
             }
             else if (VBD == null)
             {
@@ -511,13 +511,13 @@ namespace Obrotro.XenServer.Commands {
                 __vBD = XenAPI.VBD.get_by_uuid(session, (string)VBD);
                 if (!CommonCmdletFunctions.IsOpaqueRef(__vBD.opaque_ref))
                 {
-                    ThrowTerminatingError(new ErrorRecord(new System.ArgumentException(String.Format("XenAPI.VBD with uuid {0} does not exist", (string)VBD)), "", ErrorCategory.InvalidArgument, VBD));
+                    ThrowTerminatingError(new ErrorRecord(new System.ArgumentException(String.Format("XenAPI.VBD with uuid {0} does not exist", VBD)), "", ErrorCategory.InvalidArgument, VBD));
                 }
                 opaque_ref = __vBD.opaque_ref;
             }
             else if (VBD is string)
             {
-                ThrowTerminatingError(new ErrorRecord(new System.ArgumentException(String.Format("XenAPI.VBD does not support get_by_name_label and VBD is neither a uuid or an opaque ref")), "", ErrorCategory.InvalidArgument, VBD));
+                ThrowTerminatingError(new ErrorRecord(new System.ArgumentException("XenAPI.VBD does not support get_by_name_label and VBD is neither a uuid or an opaque ref"), "", ErrorCategory.InvalidArgument, VBD));
             }
             else if (VBD == null)
             {
@@ -644,13 +644,13 @@ namespace Obrotro.XenServer.Commands {
                 __vBD = XenAPI.VBD.get_by_uuid(session, (string)VBD);
                 if (!CommonCmdletFunctions.IsOpaqueRef(__vBD.opaque_ref))
                 {
-                    ThrowTerminatingError(new ErrorRecord(new System.ArgumentException(String.Format("XenAPI.VBD with uuid {0} does not exist", (string)VBD)), "", ErrorCategory.InvalidArgument, VBD));
+                    ThrowTerminatingError(new ErrorRecord(new System.ArgumentException(String.Format("XenAPI.VBD with uuid {0} does not exist", VBD)), "", ErrorCategory.InvalidArgument, VBD));
                 }
                 opaque_ref = __vBD.opaque_ref;
             }
             else if (VBD is string)
             {
-                ThrowTerminatingError(new ErrorRecord(new System.ArgumentException(String.Format("XenAPI.VBD does not support get_by_name_label and VBD is neither a uuid or an opaque ref")), "", ErrorCategory.InvalidArgument, VBD));
+                ThrowTerminatingError(new ErrorRecord(new System.ArgumentException("XenAPI.VBD does not support get_by_name_label and VBD is neither a uuid or an opaque ref"), "", ErrorCategory.InvalidArgument, VBD));
             }
             else if (VBD == null)
             {
