@@ -1,4 +1,3 @@
-using Obrotro.XenServer.Commands;
 using System;
 using System.Collections;
 using XenAPI;
